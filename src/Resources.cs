@@ -1,0 +1,48 @@
+using System;
+
+namespace BaXter
+{
+	/// <summary>
+	/// Element names under the shared namespace. IDMF_VERSION_S and IDMF_VERSION must agree,
+	/// because defaults use the string and the upgrade writes the number.
+	/// </summary>
+	public static class Resources
+	{
+        internal const String IDMF_VERSION_S = "2";
+        public static String WGSS_NAMESPACE_URI = "http://cytadex.com/barbera/1.0/";
+		public static String WGSS_NAMESPACE_PREFIX = "wgss:";
+
+        public static UInt32 IDMF_VERSION = 2;
+        private static double IDML_MINOR_VERSION = 0.0;
+        /// <summary>
+        /// Gives 2.0 when the minor version is 0.0.
+        /// </summary>
+        public static double IDML_VERSION = IDMF_VERSION + IDML_MINOR_VERSION;
+
+        public static String AUTHORING_TOOL = "AuthoringTool";
+        public static String COMPRESSED_PEN_DATA = "CompressedPenData";
+        public static String CLIENT_APP = "ClientApp";
+        public static String CLIENT_DEVICE = "ClientDevice";
+        public static String DOCUMENT_COMPLETION_TIME = "DocumentCompletionTime";
+        public static String FIELD_COMPLETION_TIME = "FieldCompletionTime";
+        public static String FIELD_DATA = "Data";
+        public static String FIELD_ENCRYPTED = "Encrypted";
+        public static String FIELD_ID_LIST = "FieldIDList";
+        public static String FIELD_KEY_NAME = "KeyName";
+        public static String FIELD_LOCATION = "FieldLocation";
+        public static String FIELD_NAME = "Name";
+        public static String FIELD_REASON = "Reason";
+        public static String FIELD_REQUIRED = "Required";
+        public static String FIELD_TAG = "FieldTag";
+        public static String FIELD_TYPE = "FieldType";
+        public static String FIELD_UUID = "FieldUUID";
+        public static String INKDOC = "InkDoc";
+        public static String PACKET_TYPE = "PacketType";
+        public static String PAGE_COMPLETION_ORDER = "PageCompletionOrder";
+        public static String PAGE_ID = "PageID";
+        public static String PAGE_ID_LIST = "PageIDList";
+        public static String PEN_DATA = "PenData";
+        public static String SMARTPAD = "SmartPad";
+        public static String SMARTPAD_CHARACTERISTICS = "SmartPadCharacteristics";
+    }
+}
