@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using System.Drawing;
-using PdfSharp.Pdf.IO;
-using PdfSharp.Drawing;
+using PdfSharpCore.Pdf.IO;
+using PdfSharpCore.Drawing;
 using ZXing;
 using ZXing.Common;
 using ZXing.QrCode;
@@ -88,7 +88,7 @@ namespace BaXter
 
             //Set up the Barcode Writer with the settings we require
             var barcodeWriter = new BarcodeWriter();
-            barcodeWriter.Format = barcodeSymbology;
+            barcodeWriter.Format = (BarcodeFormat)barcodeSymbology;
             // PureBarcode suppresses the writer's own human-readable text, since the caption is
             // drawn separately below the image.
             barcodeWriter.Options.PureBarcode = true;
@@ -105,11 +105,8 @@ namespace BaXter
             var memoryStream = new System.IO.MemoryStream();
             barcodeBitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
 
-            //Load the bitmap into an Image
-            var barcodeImage = System.Drawing.Image.FromStream(memoryStream);
-
-            //Convert Image to type XImage as is required by DrawImage
-            var barcodeImageX = XImage.FromGdiPlusImage(barcodeImage);
+            //Load the bitmap into an XImage as is required by DrawImage
+            var barcodeImageX = XImage.FromStream(() => new System.IO.MemoryStream(memoryStream.ToArray()));
 
             //Add the Barcode image and the caption to the document
             var gfx = XGraphics.FromPdfPage(document.Pages[pageNumber - 1]);

@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using PdfSharp;
-using PdfSharp.Pdf;
-using PdfSharp.Pdf.IO;
+using PdfSharpCore;
+using PdfSharpCore.Pdf;
+using PdfSharpCore.Pdf.IO;
 using XmpCore;
 using XmpCore.Options;
 
@@ -444,7 +444,7 @@ namespace BaXter
                     document.Internals.AddObject(metadata);
 
                     // Add metadata reference to the Catalog
-                    ((PdfSharp.Pdf.PdfDictionary)document.Internals.Catalog).Elements["/Metadata"] = metadata;
+                    ((PdfSharpCore.Pdf.PdfDictionary)document.Internals.Catalog).Elements["/Metadata"] = metadata;
                 }
 
                 // https://forum.pdfsharp.net/viewtopic.php?p=2405#p2405
