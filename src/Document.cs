@@ -17,7 +17,7 @@ namespace BaXter
     public class Document : LicensedConstructor
     {
         //Private constants
-        private const String WGSS_NAMESPACE_URI = "http://wacomgss.com/barbera/1.0/";
+        private const String WGSS_NAMESPACE_URI = "http://cytadex.com/barbera/1.0/";
 
         private IXmpMeta m_xmp;
         private List<Page> m_pages;
@@ -406,9 +406,10 @@ namespace BaXter
             var options = new SerializeOptions();
             options.OmitXmpMetaElement = true;
             options.UseCompactFormat = true;
-            // NUL characters are stripped and all whitespace runs are collapsed to single spaces,
-            // giving a single-line packet.
-            return Regex.Replace(XmpMetaFactory.SerializeToString(m_xmp, options).Replace(Convert.ToChar(0x0).ToString(), ""), @"\s+", " ");
+            // The serialiser's leading U+FEFF is dropped (a packet starting with it does not parse
+            // back), NUL characters are stripped and all whitespace runs are collapsed to single
+            // spaces, giving a single-line packet.
+            return Regex.Replace(XmpMetaFactory.SerializeToString(m_xmp, options).TrimStart('\uFEFF').Replace(Convert.ToChar(0x0).ToString(), ""), @"\s+", " ");
         }
 
         /// <summary>

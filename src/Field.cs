@@ -21,7 +21,7 @@ namespace BaXter
         internal bool m_is_modified;
 
         //Private constants
-        private const String WGSS_NAMESPACE_URI = "http://wacomgss.com/barbera/1.0/";
+        private const String WGSS_NAMESPACE_URI = "http://cytadex.com/barbera/1.0/";
 
         private IXmpMeta m_xmp;
         private PenData m_pen_data;
@@ -313,7 +313,7 @@ namespace BaXter
             options.UseCompactFormat = true;
             // Unlike Document.toXMP, this does not strip NUL characters or stamp a version or
             // licence.
-            return Regex.Replace(XmpMetaFactory.SerializeToString(m_xmp, options), @"\s+", " ");
+            return Regex.Replace(XmpMetaFactory.SerializeToString(m_xmp, options).TrimStart('\uFEFF'), @"\s+", " ");
         }
 
         /// <summary>

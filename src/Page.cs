@@ -288,7 +288,7 @@ namespace BaXter
 			serializeOptions.UseCompactFormat = true;
 			// Whitespace runs are collapsed to single spaces so the packet takes the same one-line
 			// form Reader produces when it reads.
-			return (Regex.Replace(XmpMetaFactory.SerializeToString(m_xmp, serializeOptions), @"\s+", " "));
+			return (Regex.Replace(XmpMetaFactory.SerializeToString(m_xmp, serializeOptions).TrimStart('\uFEFF'), @"\s+", " "));
 		} 
 
 		#endregion

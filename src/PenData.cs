@@ -61,10 +61,11 @@ namespace BaXter
 					}
 				}
 				// Swap strokes out
-				m_document_version = 2;
 				this.clearPenData();
 				this.writeCompressedStrokes(new_compressed_strokes);
 			}
+			// The packet is v2 from here on, whether or not there were strokes to convert.
+			m_document_version = 2;
 
 		}
 

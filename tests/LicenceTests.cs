@@ -1,5 +1,4 @@
 using System;
-using Wacom.Licensing;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -8,16 +7,6 @@ namespace BaXter.Tests
 {
     public class LicenceTests
     {
-        /// <summary>
-        /// Sets a dotted licence (Document.toXMP stamps its middle part) and grants BAXTER_ACCESS
-        /// through the stand-in's test-only call.
-        /// </summary>
-        internal static void grantAccess()
-        {
-            Utility.setLicense("header.payload.signature");
-            LicenseValidator.Instance.grantFeature("BAXTER_ACCESS");
-        }
-
         [Fact]
         public void ConstructorsThrowWithoutTheFeature()
         {

@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Wacom.Licensing;
+
+namespace BaXter.Tests
+{
+    internal static class Fixture
+    {
+        /// <summary>
+        /// Sets a dotted licence (Document.toXMP stamps its middle part) and grants BAXTER_ACCESS
+        /// through the stand-in's test-only call.
+        /// </summary>
+        internal static void grantAccess()
+        {
+            Utility.setLicense("header.payload.signature");
+            LicenseValidator.Instance.grantFeature("BAXTER_ACCESS");
+        }
+
+        /// <summary>
+        /// A temporary copy of the one-page sample form, whose text-field widget is named "Name".
+        /// </summary>
+        internal static String copyForm()
+        {
+            String path = Path.GetTempFileName();
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "form.pdf"), path, true);
+            return path;
+        }
+
+        internal static Stroke stroke(String x, String ink_color = "#abc")
+        {
+            return new Stroke(new List<Point> { new Point(x, "2", "0.5", "10", ink_color) });
+        }
+
+        /// <summary>
+        /// Writes a document, a page 1 listing "Name" and that field with the given strokes into a
+        /// copy of the sample form, and returns its path.
+        /// </summary>
+        internal static String authorForm(List<Stroke> strokes)
+        {
+            String path = copyForm();
+            var document = new Document();
+            document.clientAppName = "Ink App";
+            var page = new Page();
+            page.pdfPage = "1";
+            page.uuid = "page-1";
+            page.fieldIDList = new List<String> { "Name" };
+            var field = new Field();
+            field.pdfID = "Name";
+            field.UUID = "field-1";
+            field.data = "Ada";
+            field.penDataAppend(strokes);
+            document.finalise(path);
+            page.finalise(path);
+            field.finalise(path, 0);
+            return path;
+        }
+    }
+}
