@@ -240,7 +240,7 @@ namespace BaXter
 			// A string with no ';' holds no points, so null is returned and callers skip it.
 			if (uncompressed.Contains(";"))
 			{
-				return (new Stroke(uncompressed, document_version, stroke.startTime, stroke.ptu));
+				return (new Stroke(uncompressed, document_version, stroke.startTime, stroke.ptu) { isErased = stroke.isErased });
 			}
 			return (null);
 		}

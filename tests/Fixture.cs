@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
+using PdfSharpCore.Pdf;
 using Wacom.Licensing;
 
 namespace BaXter.Tests
@@ -25,6 +27,16 @@ namespace BaXter.Tests
             String path = Path.GetTempFileName();
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "form.pdf"), path, true);
             return path;
+        }
+
+        /// <summary>
+        /// The text of the /Metadata stream of a catalog, page or annotation, or null when it has
+        /// none.
+        /// </summary>
+        internal static String packetIn(PdfDictionary owner)
+        {
+            PdfDictionary metadata = owner.Elements.GetDictionary("/Metadata");
+            return metadata == null ? null : Encoding.UTF8.GetString(metadata.Stream.Value);
         }
 
         internal static Stroke stroke(String x, String ink_color = "#abc")

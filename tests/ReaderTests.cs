@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using BaXter.Exceptions;
 using Xunit;
 
 namespace BaXter.Tests
@@ -47,13 +48,31 @@ namespace BaXter.Tests
             Assert.Equal("1", Assert.Single(read.penData).points[0].x);
         }
 
+        /// <summary>
+        /// Marks the document packet of a file that this library wrote with another version, in
+        /// place: the replacement keeps every offset.
+        /// </summary>
+        private static void markVersion(String path, String version)
+        {
+            Encoding latin1 = Encoding.GetEncoding(28591);
+            File.WriteAllBytes(path, latin1.GetBytes(latin1.GetString(File.ReadAllBytes(path)).Replace("wgss:version=\"2\"", "wgss:version=\"" + version + "\"")));
+        }
+
+        [Fact]
+        public void RejectsAFileWithoutADocumentPacketOrOfANewerVersion()
+        {
+            Assert.Throws<NonBarberaDocumentException>(() => new Reader().readFromFile(Fixture.copyForm()));
+
+            String path = Fixture.authorForm(new List<Stroke>());
+            markVersion(path, "3");
+            Assert.Throws<IncompatibleVersionException>(() => new Reader().readFromFile(path));
+        }
+
         [Fact]
         public void AVersion0FieldWithoutStrokesKeepsAppendedPointsIntact()
         {
             String path = Fixture.authorForm(new List<Stroke>());
-            // Marks the document packet as version 0 in place; the replacement keeps every offset.
-            Encoding latin1 = Encoding.GetEncoding(28591);
-            File.WriteAllBytes(path, latin1.GetBytes(latin1.GetString(File.ReadAllBytes(path)).Replace("wgss:version=\"2\"", "wgss:version=\"0\"")));
+            markVersion(path, "0");
             var reader = new Reader();
             reader.readFromFile(path);
             Assert.Equal("0", reader.document.inkDocVersion);
