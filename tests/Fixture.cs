@@ -39,9 +39,9 @@ namespace BaXter.Tests
             return metadata == null ? null : Encoding.UTF8.GetString(metadata.Stream.Value);
         }
 
-        internal static Stroke stroke(String x, String ink_color = "#abc")
+        internal static Stroke stroke(String x)
         {
-            return new Stroke(new List<Point> { new Point(x, "2", "0.5", "10", ink_color) });
+            return new Stroke(new List<Point> { new Point(x, "2", "0.5", "10", "#abc") });
         }
 
         /// <summary>
