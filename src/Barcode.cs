@@ -104,6 +104,7 @@ namespace BaXter
             //Save the bitmap to a memory stream
             var memoryStream = new System.IO.MemoryStream();
             barcodeBitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
+            barcodeBitmap.Dispose();
 
             //Load the bitmap into an XImage as is required by DrawImage
             var barcodeImageX = XImage.FromStream(() => new System.IO.MemoryStream(memoryStream.ToArray()));
@@ -127,6 +128,9 @@ namespace BaXter
 
             //Save
             document.Save(document.FullPath);
+            barcodeImageX.Dispose();
+            memoryStream.Dispose();
+            document.Dispose();
 
             return barcode;
         }

@@ -431,6 +431,7 @@ namespace BaXter
                 if (metadata_dict != null)
                 {
                     metadata_dict.Stream.Value = System.Text.Encoding.UTF8.GetBytes(toXMP());
+                    metadata_dict.Elements.Remove("/Filter");
                 }
                 else
                 {

@@ -339,6 +339,7 @@ namespace BaXter
                         if (xMetaDataDictionary != null)
                         {
                             xMetaDataDictionary.Stream.Value = System.Text.Encoding.UTF8.GetBytes(toXMP());
+                            xMetaDataDictionary.Elements.Remove("/Filter");
                         }
                         else
                         {

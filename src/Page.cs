@@ -235,6 +235,7 @@ namespace BaXter
 			}
 			set
 			{
+				m_is_modified = true;
 				m_pen_data.setStrokes(value);
 			}
 		}
@@ -308,6 +309,7 @@ namespace BaXter
 					if (xmp != null)
 					{
 						xmp.Stream.Value = Encoding.UTF8.GetBytes(this.toXMP());
+						xmp.Elements.Remove("/Filter");
 					}
 					else
 					{

@@ -17,10 +17,9 @@ namespace BaXter
 	{
 
 		/// <summary>
-		/// Static, so every Reader shares the last path opened; finaliseMetadata writes to that
-		/// path.
+		/// The path this Reader last opened; finaliseMetadata writes to that path.
 		/// </summary>
-		private static String m_document_file_path = "";
+		private String m_document_file_path = "";
 		private String m_xmp_doc_block;
 		private List<String> m_xmp_page_blocks;
 		private List<String> m_xmp_field_blocks;
@@ -31,13 +30,13 @@ namespace BaXter
 		{
 			m_xmp_field_blocks = new List<String>();
 			m_xmp_page_blocks = new List<String>();
-			Reader.DocumentFilePath = "";
+			this.DocumentFilePath = "";
 		}
 
 		public void readFromFile(String filePath)
 		{
-			Reader.DocumentFilePath = filePath;
-			Stream file_stream = new FileStream(Reader.DocumentFilePath, FileMode.Open);
+			this.DocumentFilePath = filePath;
+			Stream file_stream = new FileStream(this.DocumentFilePath, FileMode.Open, FileAccess.Read);
 			this.readFromStream(file_stream);
 			return;
 		}
@@ -93,7 +92,7 @@ namespace BaXter
 
 		#region Private Getters and Setters
 
-		internal static String DocumentFilePath
+		internal String DocumentFilePath
 		{
 			get
 			{
@@ -110,6 +109,9 @@ namespace BaXter
 		private void getXMPIslandsFromStream(Stream file_stream)
 		{
 			// This reads in all of the text and collects the islands of interest into class variables.
+			m_xmp_doc_block = null;
+			m_xmp_page_blocks.Clear();
+			m_xmp_field_blocks.Clear();
 			StreamReader streamInput = new StreamReader(file_stream);
 
             string currentLine;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using XmpCore;
 using XmpCore.Options;
 using Wacom.Licensing;
@@ -24,17 +25,14 @@ namespace BaXter
 
         public static Boolean containsBarberaMetadata(Stream xmp_stream)
         {
-            // The result comes from the process-wide schema registry, so it can report true for a
-            // namespace registered earlier rather than one found in this stream.
-            XmpMetaFactory.Parse(xmp_stream);
-            return (XmpMetaFactory.SchemaRegistry.Namespaces.ContainsKey(Resources.WGSS_NAMESPACE_URI));
+            // True when the parsed packet holds a property in the shared namespace.
+            return (XmpMetaFactory.Parse(xmp_stream).Properties.Any(property => property.Namespace == Resources.WGSS_NAMESPACE_URI));
         }
 
         // Used to determine if a Packet is a Barbera Packet
         public static Boolean containsBarberaMetadata(String xmp_string)
         {
-            XmpMetaFactory.ParseFromString(xmp_string);
-            return (XmpMetaFactory.SchemaRegistry.Namespaces.ContainsKey(Resources.WGSS_NAMESPACE_URI));
+            return (XmpMetaFactory.ParseFromString(xmp_string).Properties.Any(property => property.Namespace == Resources.WGSS_NAMESPACE_URI));
         } 
         #endregion
 

@@ -17,6 +17,8 @@ namespace BaXter.Tests
         public void FinaliseWritesThePacketIntoTheCatalog()
         {
             String path = Fixture.copyForm();
+            PdfDocument input = PdfReader.Open(path);
+            Fixture.compressedPacket(input, (PdfDictionary)input.Internals.Catalog, path);
             var document = new Document();
             document.authoringToolName = "Designer";
             document.clientDeviceName = "Pad";

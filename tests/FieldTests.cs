@@ -1,4 +1,5 @@
 using System;
+using PdfSharpCore.Pdf;
 using PdfSharpCore.Pdf.IO;
 using Xunit;
 
@@ -15,6 +16,8 @@ namespace BaXter.Tests
         public void FinaliseWritesThePacketIntoTheWidgetNamedByPdfID()
         {
             String path = Fixture.copyForm();
+            PdfDocument input = PdfReader.Open(path);
+            Fixture.compressedPacket(input, input.Pages[0].Annotations[0], path);
             var field = new Field();
             field.pdfID = "Name";
             field.UUID = "field-1";

@@ -36,7 +36,21 @@ namespace BaXter.Tests
         internal static String packetIn(PdfDictionary owner)
         {
             PdfDictionary metadata = owner.Elements.GetDictionary("/Metadata");
-            return metadata == null ? null : Encoding.UTF8.GetString(metadata.Stream.Value);
+            return metadata == null ? null : Encoding.UTF8.GetString(metadata.Stream.UnfilteredValue);
+        }
+
+        /// <summary>
+        /// Gives the owner a FlateDecode-compressed /Metadata stream, as other PDF writers do, and
+        /// saves the document.
+        /// </summary>
+        internal static void compressedPacket(PdfDocument document, PdfDictionary owner, String path)
+        {
+            var metadata = new PdfDictionary(document);
+            metadata.CreateStream(Encoding.UTF8.GetBytes("<x:xmpmeta xmlns:x=\"adobe:ns:meta/\"/>"));
+            metadata.Stream.Zip();
+            document.Internals.AddObject(metadata);
+            owner.Elements["/Metadata"] = metadata;
+            document.Save(path);
         }
 
         internal static Stroke stroke(String x)

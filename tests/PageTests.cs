@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using PdfSharpCore.Pdf;
 using PdfSharpCore.Pdf.IO;
 using Xunit;
 
@@ -16,6 +17,8 @@ namespace BaXter.Tests
         public void FinaliseWritesThePacketIntoThePage()
         {
             String path = Fixture.copyForm();
+            PdfDocument input = PdfReader.Open(path);
+            Fixture.compressedPacket(input, input.Pages[0], path);
             var page = new Page();
             page.pdfPage = "1";
             page.uuid = "page-1";
@@ -44,6 +47,11 @@ namespace BaXter.Tests
             page.eraseElement(Resources.FIELD_ID_LIST);
             page.finalise(path);
             Assert.Empty(new Page(Fixture.packetIn(PdfReader.Open(path).Pages[0])).fieldIDList);
+
+            var read = new Page(Fixture.packetIn(PdfReader.Open(path).Pages[0]));
+            read.penData = new List<Stroke> { Fixture.stroke("7") };
+            read.finalise(path);
+            Assert.Equal("7", new Page(Fixture.packetIn(PdfReader.Open(path).Pages[0])).penData[0].points[0].x);
         }
 
         [Fact]

@@ -36,13 +36,16 @@ namespace BaXter.Tests
             String path = Fixture.authorForm(new List<Stroke> { Fixture.stroke("1"), Fixture.stroke("3") });
             var reader = new Reader();
             reader.readFromFile(path);
+            // A second Reader does not change where the first one writes back.
+            new Reader().readFromStream(File.OpenRead(Fixture.authorForm(new List<Stroke>())));
             Field field = reader.document.pages[0].fields[0];
             field.data = "Grace";
             field.penDataRemoveLastStroke();
             reader.finaliseMetadata();
 
             var again = new Reader();
-            again.readFromFile(path);
+            // Another program holding the file open for reading does not stop a read.
+            using (File.OpenRead(path)) again.readFromFile(path);
             Field read = again.document.pages[0].fields[0];
             Assert.Equal("Grace", read.data);
             Assert.Equal("1", Assert.Single(read.penData).points[0].x);
