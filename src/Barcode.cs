@@ -27,23 +27,23 @@ namespace BaXter
          */
         private static int EAN_ITFChecksum(String barcode)
         {
-            int factor = 0;
             int sum = 0;
+            int digit = 0;
             for (int i = 1; i <= barcode.Length; i++)
             {
-                sum = Convert.ToInt32(barcode.Substring(barcode.Length - i, 1));
+                digit = Convert.ToInt32(barcode.Substring(barcode.Length - i, 1));
                 if (i % 2 != 0)
                 {
-                    factor = factor + (sum * 3);
+                    sum = sum + (digit * 3);
                 }
                 else
                 {
-                    factor = factor + sum;
+                    sum = sum + digit;
                 }
             }
             // The outer % 10 maps a sum already divisible by 10 to 0 rather than 10, so the result
             // is always a single digit.
-            return (10 - (factor % 10)) % 10;
+            return (10 - (sum % 10)) % 10;
         }
 
         /// <summary>
@@ -123,8 +123,7 @@ namespace BaXter
             //Add a caption under the barcode with the full string that was used to create it
             XRect rect = new XRect(c_barcodeOffsetX, 62.75, c_barcodeMaxWidth, 10);
             gfx.DrawRectangle(XBrushes.White, rect);
-            // X = 78.75 + 90 / 2 = 123.75, so the caption is centred under the barcode.
-            gfx.DrawString(barcode, new XFont("Arial", 8), XBrushes.Black, new XPoint(123.75, 71.75), XStringFormats.BottomCenter);
+            gfx.DrawString(barcode, new XFont("Arial", 8), XBrushes.Black, new XPoint(c_barcodeOffsetX + c_barcodeMaxWidth / 2, c_barcodeOffsetY + c_barcodeHeight), XStringFormats.BottomCenter);
 
             //Save
             document.Save(document.FullPath);
