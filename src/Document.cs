@@ -42,7 +42,7 @@ namespace BaXter
             m_pages = new List<Page>();
             // The prefix must be registered before creating or serialising properties in this
             // namespace.
-            XmpMetaFactory.SchemaRegistry.RegisterNamespace(WGSS_NAMESPACE_URI, "wgss:");
+            XmpMetaFactory.SchemaRegistry.RegisterNamespace(WGSS_NAMESPACE_URI, Resources.WGSS_NAMESPACE_PREFIX);
             m_xmp = XmpMetaFactory.Create();
             m_xmp.SetStructField(WGSS_NAMESPACE_URI, Resources.PACKET_TYPE, WGSS_NAMESPACE_URI, "level", "document");
         }
@@ -423,7 +423,7 @@ namespace BaXter
                 var document = PdfReader.Open(outputDocumentPath);
 
                 // get the Catalog dictionary
-                PdfDictionary catalog = (PdfDictionary)document.Internals.Catalog;
+                PdfDictionary catalog = document.Internals.Catalog;
 
                 // Attempt to find existing metadata
                 PdfDictionary metadata_dict = catalog.Elements.GetDictionary("/Metadata");
@@ -446,7 +446,7 @@ namespace BaXter
                     document.Internals.AddObject(metadata);
 
                     // Add metadata reference to the Catalog
-                    ((PdfSharpCore.Pdf.PdfDictionary)document.Internals.Catalog).Elements["/Metadata"] = metadata;
+                    catalog.Elements["/Metadata"] = metadata;
                 }
 
                 // https://forum.pdfsharp.net/viewtopic.php?p=2405#p2405

@@ -27,7 +27,7 @@ namespace BaXter
         private PenData m_pen_data;
 
         //Constructors
-        public Field(String xmp, String document_version = "2")
+        public Field(String xmp, String document_version = Resources.IDMF_VERSION_S)
         {
             // The flag is cleared again after parsing, so loading a packet alone never counts as a
             // change.
@@ -43,7 +43,7 @@ namespace BaXter
         public Field()
         {
             m_is_modified = false;
-            XmpMetaFactory.SchemaRegistry.RegisterNamespace(WGSS_NAMESPACE_URI, "wgss:");
+            XmpMetaFactory.SchemaRegistry.RegisterNamespace(WGSS_NAMESPACE_URI, Resources.WGSS_NAMESPACE_PREFIX);
             m_xmp = XmpMetaFactory.Create();
             m_xmp.SetStructField(WGSS_NAMESPACE_URI, Resources.PACKET_TYPE, WGSS_NAMESPACE_URI, "level", "field");
             // Created after the namespace registration and Create so PenData starts on a fresh

@@ -51,7 +51,7 @@ namespace BaXter
 		public Page()
 		{
 			// This just creates and niceifies an XMP data structure so it can be populated later.
-			XmpMetaFactory.SchemaRegistry.RegisterNamespace(WGSS_NAMESPACE_URI, "wgss:");
+			XmpMetaFactory.SchemaRegistry.RegisterNamespace(WGSS_NAMESPACE_URI, Resources.WGSS_NAMESPACE_PREFIX);
 
 			m_xmp = XmpMetaFactory.Create();
 			m_xmp.SetStructField(WGSS_NAMESPACE_URI, Resources.PACKET_TYPE, WGSS_NAMESPACE_URI, "level", "page");

@@ -65,7 +65,7 @@ namespace BaXter
 				this.writeCompressedStrokes(new_compressed_strokes);
 			}
 			// The packet is v2 from here on, whether or not there were strokes to convert.
-			m_document_version = 2;
+			m_document_version = Resources.IDMF_VERSION;
 
 		}
 
@@ -213,10 +213,10 @@ namespace BaXter
 			{
 				// Each appended struct is written through the last() path, so the four properties
 				// always land on the item just appended.
-				String compressedStroke_path = "CompressedPenData[last()]/wgss:compressedStroke";
-				String startTime_path = "CompressedPenData[last()]/wgss:startTime";
-				String ptu_path = "CompressedPenData[last()]/wgss:pointTimeOffset";
-				String isErased_path = "CompressedPenData[last()]/wgss:isErased";
+				String compressedStroke_path = Resources.COMPRESSED_PEN_DATA + "[last()]/wgss:compressedStroke";
+				String startTime_path = Resources.COMPRESSED_PEN_DATA + "[last()]/wgss:startTime";
+				String ptu_path = Resources.COMPRESSED_PEN_DATA + "[last()]/wgss:pointTimeOffset";
+				String isErased_path = Resources.COMPRESSED_PEN_DATA + "[last()]/wgss:isErased";
 				
 				String Base64CompressedStroke = XmpUtils.EncodeBase64(stroke.compressed_stroke);
 				m_xmp.AppendArrayItem(WGSS_NAMESPACE_URI, Resources.COMPRESSED_PEN_DATA, arrayOptions, null, structOptions);
