@@ -124,16 +124,14 @@ namespace BaXter
 				{
 					String newBlock;
 					StringBuilder buffer = new StringBuilder();
-					String nextLine;
 					do 
 					{
 						buffer.AppendLine(currentLine);
 						// The end-marker line is appended before the loop breaks, so the packet is
 						// complete. A packet with no end marker runs to the end of the file.
 						if (currentLine.Contains("<?xpacket end")) {break;}
-						nextLine = streamInput.ReadLine();
-						currentLine = nextLine;
-					} while (nextLine != null);
+						currentLine = streamInput.ReadLine();
+					} while (currentLine != null);
 					
 					newBlock = Regex.Replace(buffer.ToString(), @"\s+", " ");
 					if (newBlock.Contains("<wgss:PacketType wgss:level=\"document\"/>"))

@@ -42,14 +42,14 @@ namespace BaXter
 		/// </summary>
 		internal String toString(UInt32 document_version)
 		{
-			String parse = "";
+			String stroke_string = "";
 			foreach (Point point in this.points)
 			{
-				parse += point.toString(document_version);
-				parse += ";";
+				stroke_string += point.toString(document_version);
+				stroke_string += ";";
 			}
 
-			return (parse);
+			return (stroke_string);
 		}
 	}
 }
